@@ -1,0 +1,112 @@
+using System;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using CoreService.Abstractions;
+using CoreService.Models;
+using BradaRio.Shared.Api.Models;
+using Grpc.Core;
+using Microsoft.AspNetCore.Mvc;
+
+namespace CoreService.Controllers
+{
+    [Route("api/auth")]
+    [ApiController]
+    public class AuthenticationController : ControllerBase
+    {
+
+        private readonly IAuthenticationService _authenticationService;
+
+        public AuthenticationController(IAuthenticationService authenticationService)
+        {
+            _authenticationService = authenticationService;
+        }
+
+        [Route("applicationIdentifier")]
+        [HttpGet]
+        [ProducesResponseType(typeof(AuthApplicationIdentifierResponse), 200)]
+        public async Task<IActionResult> GetApplicationIdentifierAsync()
+        {
+            var response = new AuthApplicationIdentifierResponse();
+
+            var applicationIdentifier = await _authenticationService.ApplicationIdentifier.FirstAsync();
+            response.ApplicationIdentifier = applicationIdentifier;
+
+            return Ok(response);
+        }
+
+
+        [Route("login")]
+        [HttpPost]
+        [ProducesResponseType(typeof(AuthLoginDto), 200)]
+        public async Task<IActionResult> PostLoginAsync([FromBody] AuthLoginDto dto)
+        {
+
+            var isLoggedIn = await _authenticationService.UserIsLoggedIn.FirstAsync();
+
+            if (isLoggedIn)
+            {
+                return BadRequest();
+            }
+
+            try
+            {
+                await _authenticationService.Login(dto.MasterUsername, dto.CompanyAccountNumber).ConfigureAwait(continueOnCapturedContext:false);
+
+                var response = new AuthLoginDto();
+
+                var masterUsername = await _authenticationService.MasterUsername.FirstAsync();
+                response.MasterUsername = masterUsername;
+
+                var companyAccountNumber = await _authenticationService.CompanyAccountNumber.FirstAsync();
+                response.CompanyAccountNumber = companyAccountNumber;
+
+                return Ok(response);
+
+            } catch (Exception ex)
+            {
+                return Problem(ex.Message);
+            }
+        }
+
+        [Route("login")]
+        [HttpGet]
+        [ProducesResponseType(typeof(AuthLoginDto), 200)]
+        [ProducesResponseType(404)]
+        [ProducesErrorResponseType(typeof(void))]
+        public async Task<IActionResult> GetLoginAsync()
+        {
+            var isLoggedIn = await _authenticationService.UserIsLoggedIn.FirstAsync();
+
+            if (!isLoggedIn)
+            {
+                return NotFound();
+            }
+
+            var response = new AuthLoginDto();
+
+            var masterUsername = await _authenticationService.MasterUsername.FirstAsync();
+            response.MasterUsername = masterUsername;
+
+            var companyAccountNumber = await _authenticationService.CompanyAccountNumber.FirstAsync();
+            response.CompanyAccountNumber = companyAccountNumber;
+
+            return Ok(response);
+        }
+
+        [Route("token")]
+        [HttpGet]
+        [ProducesResponseType(typeof(AuthApplicationIdentifierResponse), 200)]
+        public async Task<IActionResult> GetToken()
+        {
+            try
+            {
+                var (accessToken, expiresAt) = await _authenticationService.GetAccessToken().ConfigureAwait(continueOnCapturedContext:false);
+
+                return Ok(new TokenDto { AccessToken = accessToken, ExpiresAtUtc = expiresAt});
+            } catch (Exception ex)
+            {
+                return Problem(ex.Message);
+            }
+        }
+    }
+}

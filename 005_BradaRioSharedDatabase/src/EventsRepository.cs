@@ -1,0 +1,73 @@
+using LiteDB;
+using System;
+using System.Collections.Generic;
+
+namespace BradaRio.Shared.Database;
+
+public class EventsRepository : IEventsRepository
+{
+    private readonly IDatabase _database;
+    private readonly ILiteCollection<BsonDocument> _collection;
+
+    public EventsRepository(IDatabase database)
+    {
+        _database = database;
+        _collection = _database.GetCollection("Events");
+    }
+
+    private void GetCollection()
+    {
+        _ = _collection;
+    }
+
+    /// <summary>
+    /// Overwrites eventItem.Id. Two events added in the same tick get the same key, so the later
+    /// one replaces the earlier.
+    /// </summary>
+    public void AddEvent(DeviceEvent eventItem)
+    {
+        eventItem.Id = DateTime.UtcNow.Ticks;
+
+        // The event is stored whole under Value, with its tick Id as the document key.
+        var entry = new BsonDocument
+        {
+            ["_id"] = eventItem.Id,
+            ["Value"] = _database.Mapper.Serialize(eventItem)
+        };
+
+        _collection.Upsert(entry);
+    }
+
+    /// <summary>
+    /// Only Id is used for matching, so events must carry the Id assigned by AddEvent. Ids not
+    /// found are skipped.
+    /// </summary>
+    public void RemoveEvents(List<DeviceEvent> deviceEvents)
+    {
+        if (_collection != null)
+        {
+            foreach (var item in deviceEvents)
+            {
+                _collection.Delete(item.Id);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Returns every stored event whatever its Synced value, or an empty list when none are stored.
+    /// </summary>
+    public List<DeviceEvent> GetEventCollection()
+    {
+        var result = new List<DeviceEvent>();
+        if (_collection != null)
+        {
+            foreach (var item in _collection.FindAll())
+            {
+                var i = _database.Mapper.Deserialize<DeviceEvent>(item["Value"]);
+                result.Add(i);
+            }
+        }
+
+        return result;
+    }
+}
