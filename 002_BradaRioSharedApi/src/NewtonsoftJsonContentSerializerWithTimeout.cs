@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,7 +14,7 @@ namespace BradaRio.Shared.Api;
 /// <summary>
 /// Newtonsoft-based Refit serializer that can abort a slow response body read after a fixed time.
 /// </summary>
-public sealed class NewtonsoftJsonContentSerializerWithTimeout : IContentSerializer
+public sealed class NewtonsoftJsonContentSerializerWithTimeout : IHttpContentSerializer
 {
     private readonly Lazy<JsonSerializerSettings> _jsonSerializerSettings;
     private readonly TimeSpan _timeout;
@@ -36,20 +38,28 @@ public sealed class NewtonsoftJsonContentSerializerWithTimeout : IContentSeriali
         _timeout = timeout;
     }
 
-    public Task<HttpContent> SerializeAsync<T>(T item)
+    public HttpContent ToHttpContent<T>(T item)
     {
         string json = JsonConvert.SerializeObject(item, _jsonSerializerSettings.Value);
 
-        return Task.FromResult<HttpContent>(new StringContent(json, Encoding.UTF8, "application/json"));
+        return new StringContent(json, Encoding.UTF8, "application/json");
+    }
+
+    /// <summary>
+    /// Form fields take the [JsonProperty] name, as the JSON body does.
+    /// </summary>
+    public string? GetFieldNameForProperty(PropertyInfo propertyInfo)
+    {
+        return propertyInfo.GetCustomAttributes<JsonPropertyAttribute>(true).Select(a => a.PropertyName).FirstOrDefault();
     }
 
     /// <summary>
     /// The timeout runs from when the stream is open, covering only parsing and reading the body.
     /// </summary>
-    public async Task<T?> DeserializeAsync<T>(HttpContent content)
+    public async Task<T?> FromHttpContentAsync<T>(HttpContent content, CancellationToken cancellationToken = default)
     {
         var serializer = JsonSerializer.Create(_jsonSerializerSettings.Value);
-        using Stream stream = await content.ReadAsStreamAsync().ConfigureAwait(false);
+        using Stream stream = await content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
         using var timeoutCTS = new CancellationTokenSource();
         if (_timeout != System.Threading.Timeout.InfiniteTimeSpan)
         {
