@@ -10,6 +10,7 @@ using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 
 namespace CoreService.Grpc
 {
@@ -25,17 +26,19 @@ namespace CoreService.Grpc
         private readonly IFarmNetworkApiClient _updateApiClient;
 
         private readonly IServiceProvider _serviceProvider;
+        private readonly IOptions<CoreServiceOptions> _options;
 
         public ICollection<StatusModel> ModuleStates { get; set; }
 
         private bool BradarioServerAccessOk;
         private bool BradarioServerAPIOk;
 
-        public StatusServiceImplementation(ILogger<StatusServiceImplementation> logger, IFarmNetworkApiClient updateApiClient, IServiceProvider serviceProvider)
+        public StatusServiceImplementation(ILogger<StatusServiceImplementation> logger, IFarmNetworkApiClient updateApiClient, IServiceProvider serviceProvider, IOptions<CoreServiceOptions> options)
         {
             _logger = logger;
             _updateApiClient = updateApiClient;
             _serviceProvider = serviceProvider;
+            _options = options;
         }
 
         public override async Task<StatusResponse> CoreStatus(Empty request, ServerCallContext context)
@@ -62,7 +65,7 @@ namespace CoreService.Grpc
 
 
                 // Fallback to test if internet access is available
-                response.InternetAccess = await InternetAccessPing().ConfigureAwait(continueOnCapturedContext:false);
+                response.InternetAccess = await InternetAccessPing(_options.Value.InternetAccessPingAddress).ConfigureAwait(continueOnCapturedContext:false);
                 if (response.InternetAccess)
                 {
                     return response;
@@ -81,7 +84,7 @@ namespace CoreService.Grpc
         }
 
 
-        static async Task<bool> InternetAccessPing()
+        static async Task<bool> InternetAccessPing(string address)
         {
 
             Ping myPing = new Ping();
@@ -91,7 +94,7 @@ namespace CoreService.Grpc
                 byte[] buffer = new byte[32];
                 PingOptions pingOptions = new PingOptions();
 
-                PingReply reply = await myPing.SendPingAsync("8.8.8.8", 500, buffer, pingOptions).ConfigureAwait(continueOnCapturedContext:false);
+                PingReply reply = await myPing.SendPingAsync(address, 500, buffer, pingOptions).ConfigureAwait(continueOnCapturedContext:false);
 
                 return reply?.Status == IPStatus.Success;
             }

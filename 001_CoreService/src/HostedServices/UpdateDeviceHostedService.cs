@@ -172,7 +172,7 @@ namespace CoreService.HostedServices
                                                         new DeviceInfoV2Dto()
                                                         {
                                                             CreatedAt = createdAt,
-                                                            DeviceType = DeviceType.Pc,
+                                                            DeviceType = DeviceType.PC,
                                                             HardwareVersion = ver,
                                                             MacAddress = await _authenticationService.ApplicationIdentifier.FirstAsync()
                                                         }
