@@ -13,6 +13,13 @@ namespace BradaRio.Shared.Api
         [Headers("Api-Version: 1")]
         Task<TokenResponseDto> RequestAccessToken([Body(BodySerializationMethod.UrlEncoded)] TokenRequestDto dto);
 
+        /// <summary>
+        /// Refit builds the form from the declared type, so the company needs its own overload.
+        /// </summary>
+        [Post("/auth/token")]
+        [Headers("Api-Version: 1")]
+        Task<TokenResponseDto> RequestAccessToken([Body(BodySerializationMethod.UrlEncoded)] TokenWithCompanyRequestDto dto);
+
         [Put("/auth/testpcappaccount")]
         [Headers("Api-Version: 1")]
         Task TestCredentials([Header("Authorization")] string accessToken, PcApplicationAccountDto dto);

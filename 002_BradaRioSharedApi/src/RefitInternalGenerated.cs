@@ -161,6 +161,13 @@ namespace BradaRio.Shared.Api
             return (System.Threading.Tasks.Task<BradaRio.Shared.Api.Models.TokenResponseDto>)func(Client, arguments);
         }
 
+        System.Threading.Tasks.Task<BradaRio.Shared.Api.Models.TokenResponseDto> global::BradaRio.Shared.Api.IAuthenticationApiClient.RequestAccessToken(BradaRio.Shared.Api.Models.TokenWithCompanyRequestDto dto)
+        {
+            var arguments = new object[] { dto };
+            var func = requestBuilder.BuildRestResultFuncForMethod("RequestAccessToken", new Type[] { typeof(BradaRio.Shared.Api.Models.TokenWithCompanyRequestDto) });
+            return (System.Threading.Tasks.Task<BradaRio.Shared.Api.Models.TokenResponseDto>)func(Client, arguments);
+        }
+
         /// <summary>
         /// The access token is passed explicitly here, since this client gets no header from the
         /// authentication handler.
