@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration.Json;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 
@@ -23,6 +24,8 @@ public sealed class RecordingServer : IAsyncDisposable
     public static async Task<RecordingServer> StartAsync()
     {
         var builder = WebApplication.CreateBuilder(new[] { "--urls", "http://127.0.0.1:0" });
+        // The output folder's appsettings.json is CoreService's, with its Kestrel endpoints.
+        builder.Configuration.Sources.Remove(builder.Configuration.Sources.OfType<JsonConfigurationSource>().First());
         builder.Logging.ClearProviders();
         var app = builder.Build();
         RecordingServer server = null;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Management;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
 using CoreService.Abstractions;
@@ -113,9 +114,9 @@ namespace CoreService.HostedServices
                 if (!userIsLoggedIn)
                     _logger.LogWarning("Not logged in, waiting for login signal");
 
-                // This wait does not observe the cancellation token, so a stop request while
-                // logged out is not seen here.
-                await _authenticationService.UserIsLoggedIn.FirstAsync(userIsLoggedIn => userIsLoggedIn);
+                // The wait observes the cancellation token, so a stop request while logged out
+                // ends it.
+                await _authenticationService.UserIsLoggedIn.FirstAsync(userIsLoggedIn => userIsLoggedIn).ToTask(cancellationToken);
 
                 _logger.LogDebug("Logged in!");
 
