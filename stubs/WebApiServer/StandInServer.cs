@@ -44,14 +44,12 @@ public static class StandInServer
             {
                 return Results.BadRequest();
             }
-            // company_identifier must match where sent; the client's form, built from the declared
-            // TokenRequestDto, leaves it out.
             var form = await request.ReadFormAsync();
             string userName = form["username"], password = form["password"], company = form["company_identifier"];
             if (string.IsNullOrEmpty(userName) || string.IsNullOrEmpty(password)
                 || !state.Accounts.TryGetValue(userName, out var account)
                 || account.Password != password
-                || (!string.IsNullOrEmpty(company) && account.AccountNumber != company))
+                || account.AccountNumber != company)
             {
                 return Results.BadRequest();
             }
