@@ -105,7 +105,14 @@ public sealed class CoreServiceHost : IAsyncDisposable
     {
         await _factory.DisposeAsync();
         await StandIn.DisposeAsync();
-        Directory.Delete(Folder, true);
+        try
+        {
+            Directory.Delete(Folder, true);
+        }
+        catch (IOException)
+        {
+            // An installer that a login started may still be writing its registry value.
+        }
     }
 
     private void Start()

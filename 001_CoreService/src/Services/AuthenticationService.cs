@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Subjects;
+using System.Threading;
 using System.Threading.Tasks;
 using BradaRio.Shared.Api;
 using BradaRio.Shared.Api.Models;
@@ -24,6 +25,7 @@ namespace CoreService.Services
         private readonly BehaviorSubject<bool> _userIsLoggedIn;
         private readonly BehaviorSubject<string> _masterUsername;
         private readonly BehaviorSubject<string> _companyAccountNumber;
+        private readonly SemaphoreSlim _tokenLock = new SemaphoreSlim(1, 1);
         private PcApplicationAccountDto _account;
         private (string accessToken, DateTime expiresAt)? _token;
 
@@ -85,29 +87,38 @@ namespace CoreService.Services
         }
 
         /// <summary>
-        /// The token is kept until it expires, unless a new one is forced.
+        /// The token is kept until it expires, unless a new one is forced; callers at the same time
+        /// wait for one request.
         /// </summary>
         public async Task<(string accessToken, DateTime expiresAt)> GetAccessTokenForced(bool forced)
         {
             var account = _account ?? throw new InvalidOperationException("Not logged in");
 
-            if (!forced && _token is { } token && token.expiresAt > DateTime.UtcNow)
+            await _tokenLock.WaitAsync().ConfigureAwait(false);
+            try
             {
-                return token;
+                if (!forced && _token is { } token && token.expiresAt > DateTime.UtcNow)
+                {
+                    return token;
+                }
+
+                using var scope = _serviceScopeFactory.CreateScope();
+                var authenticationApiClient = scope.ServiceProvider.GetRequiredService<IAuthenticationApiClient>();
+
+                var response = await authenticationApiClient.RequestAccessToken(new TokenWithCompanyRequestDto
+                {
+                    Username = account.UserName,
+                    Password = account.Password,
+                    CompanyIdentifier = account.AccountNumber
+                }).ConfigureAwait(false);
+
+                _token = (response.AccessToken, DateTime.UtcNow.AddSeconds(response.ExpiresIn));
+                return _token.Value;
             }
-
-            using var scope = _serviceScopeFactory.CreateScope();
-            var authenticationApiClient = scope.ServiceProvider.GetRequiredService<IAuthenticationApiClient>();
-
-            var response = await authenticationApiClient.RequestAccessToken(new TokenWithCompanyRequestDto
+            finally
             {
-                Username = account.UserName,
-                Password = account.Password,
-                CompanyIdentifier = account.AccountNumber
-            }).ConfigureAwait(false);
-
-            _token = (response.AccessToken, DateTime.UtcNow.AddSeconds(response.ExpiresIn));
-            return _token.Value;
+                _tokenLock.Release();
+            }
         }
     }
 }
