@@ -89,13 +89,10 @@ public class StandInState
     /// File names of the installers served, in order.
     /// </summary>
     public ConcurrentQueue<string> Downloads { get; } = new();
-    public int DownloadCount => Downloads.Count;
 
     /// <summary>
-    /// The revision returned by the last device list update, 0 before any.
+    /// A new revision for a device list update, counting from 1.
     /// </summary>
-    public long DeviceRevision => Interlocked.Read(ref _deviceRevision);
-
     public long NextDeviceRevision() => Interlocked.Increment(ref _deviceRevision);
 
     /// <summary>
