@@ -65,7 +65,8 @@ namespace CoreService.Handlers
             // In the order the provider lists the modules; those not installed here come last.
             var updates = records
                 .Where(r => r.Active)
-                .Select(r => (record: r, index: installedModules.FindIndex(m => m.module == modules.FirstOrDefault(n => n.Id == r.ModuleId)?.Name)))
+                .Select(r => (record: r, name: modules.FirstOrDefault(m => m.Id == r.ModuleId)?.Name))
+                .Select(x => (x.record, index: installedModules.FindIndex(m => m.module == x.name)))
                 .Where(x => x.index < 0 || x.record.TargetVersion > installedModules[x.index].version)
                 .OrderBy(x => x.index < 0 ? int.MaxValue : x.index);
 
