@@ -69,6 +69,15 @@ public class GrpcTests
         Assert.Equal($"PUT {host.StandIn.Urls.First()}/auth/pcappaccount HTTP/1.1", requestLine);
         Assert.Equal(HttpStatusCode.InternalServerError, (await login).StatusCode);
         proxy.Stop();
+
+        client = new ProxySettingsService.ProxySettingsServiceClient(host.Channel);
+        using (var stream = client.StreamProxySettings(new Empty()))
+        {
+            await Next(stream.ResponseStream);
+            await client.SetProxySettingsAsync(new ProxySettingsValue { IsActive = false });
+            var off = await Next(stream.ResponseStream);
+            Assert.Equal((false, ""), (off.IsActive, off.Host));
+        }
     }
 
     [Fact]

@@ -21,8 +21,18 @@ namespace CoreService.Services
 
         public event EventHandler OnCurrentProxySettingsChanged;
 
-        public IProxySettingsService.ProxySettings CurrentProxySettings =>
-            _settingsRepository.GetSetting(ProxySettingsKey, new IProxySettingsService.ProxySettings());
+        /// <summary>
+        /// The settings as they were set: the mapper stores an empty host as null, so null reads back as empty.
+        /// </summary>
+        public IProxySettingsService.ProxySettings CurrentProxySettings
+        {
+            get
+            {
+                var proxySettings = _settingsRepository.GetSetting(ProxySettingsKey, new IProxySettingsService.ProxySettings());
+                proxySettings.Host ??= string.Empty;
+                return proxySettings;
+            }
+        }
 
         public Task SetProxySettings(IProxySettingsService.ProxySettings proxySettings)
         {
