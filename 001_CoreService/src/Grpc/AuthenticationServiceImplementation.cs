@@ -19,12 +19,13 @@ namespace CoreService.Grpc
         public override async Task StreamUserIsLoggedIn(Empty request, IServerStreamWriter<BoolValue> responseStream, ServerCallContext context)
         {
             var subscription = _authenticationService.UserIsLoggedIn
-                .SelectMany(async value =>
+                .Select(value => Observable.FromAsync(async () =>
                 {
                     await responseStream.WriteAsync(new BoolValue{Value = value}).ConfigureAwait(continueOnCapturedContext:false);
                     return System.Reactive.Unit.Default;
-                })
-                .Subscribe();
+                }))
+                .Concat()
+                .Subscribe(_ => { }, _ => context.GetHttpContext().Abort());
 
             try
             {
@@ -40,12 +41,13 @@ namespace CoreService.Grpc
         public override async Task StreamMasterUsername(Empty request, IServerStreamWriter<StringValue> responseStream,ServerCallContext context)
         {
             var subscription = _authenticationService.MasterUsername
-                .SelectMany(async value =>
+                .Select(value => Observable.FromAsync(async () =>
                 {
                     await responseStream.WriteAsync(new StringValue{Value = value ?? string.Empty}).ConfigureAwait(continueOnCapturedContext:false);
                     return System.Reactive.Unit.Default;
-                })
-                .Subscribe();
+                }))
+                .Concat()
+                .Subscribe(_ => { }, _ => context.GetHttpContext().Abort());
 
             try
             {
@@ -60,12 +62,13 @@ namespace CoreService.Grpc
         public override async Task StreamCompanyAccountNumber(Empty request, IServerStreamWriter<StringValue> responseStream, ServerCallContext context)
         {
             var subscription = _authenticationService.CompanyAccountNumber
-                .SelectMany(async value =>
+                .Select(value => Observable.FromAsync(async () =>
                 {
                     await responseStream.WriteAsync(new StringValue{Value = value ?? string.Empty }).ConfigureAwait(continueOnCapturedContext:false);
                     return System.Reactive.Unit.Default;
-                })
-                .Subscribe();
+                }))
+                .Concat()
+                .Subscribe(_ => { }, _ => context.GetHttpContext().Abort());
 
             try
             {
@@ -80,12 +83,13 @@ namespace CoreService.Grpc
         public override async Task StreamApplicationIdentifier(Empty request, IServerStreamWriter<StringValue> responseStream, ServerCallContext context)
         {
             var subscription = _authenticationService.ApplicationIdentifier
-                .SelectMany(async value =>
+                .Select(value => Observable.FromAsync(async () =>
                 {
                     await responseStream.WriteAsync(new StringValue{Value = value ?? string.Empty }).ConfigureAwait(continueOnCapturedContext:false);
                     return System.Reactive.Unit.Default;
-                })
-                .Subscribe();
+                }))
+                .Concat()
+                .Subscribe(_ => { }, _ => context.GetHttpContext().Abort());
 
             try
             {

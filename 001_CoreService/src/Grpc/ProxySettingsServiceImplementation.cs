@@ -37,7 +37,7 @@ namespace CoreService.Grpc
                         handler => { _proxySettingsService.OnCurrentProxySettingsChanged -= handler; });
 
                 using (onCurrentProxySettings
-                    .SelectMany(async _ =>
+                    .Select(_ => Observable.FromAsync(async () =>
                     {
                         var proxySettings = _proxySettingsService.CurrentProxySettings;
                         try
@@ -54,8 +54,9 @@ namespace CoreService.Grpc
                             _logger.LogWarning(ex, "Exception while sending proxy settings");
                             throw;
                         }
-                    })
-                    .Subscribe())
+                    }))
+                    .Concat()
+                    .Subscribe(_ => { }, _ => context.GetHttpContext().Abort()))
                 {
                     await Task.Delay(System.Threading.Timeout.InfiniteTimeSpan, context.CancellationToken).ConfigureAwait(continueOnCapturedContext:false);
                 }
