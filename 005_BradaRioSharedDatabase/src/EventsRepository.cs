@@ -6,6 +6,9 @@ namespace BradaRio.Shared.Database;
 
 public class EventsRepository : IEventsRepository
 {
+    private static readonly object IdLock = new();
+    private static long _lastId;
+
     private readonly IDatabase _database;
     private readonly ILiteCollection<BsonDocument> _collection;
 
@@ -21,12 +24,15 @@ public class EventsRepository : IEventsRepository
     }
 
     /// <summary>
-    /// Overwrites eventItem.Id. Two events added in the same tick get the same key, so the later
-    /// one replaces the earlier.
+    /// Overwrites eventItem.Id with the current tick, or one past the last Id where the clock has
+    /// not moved on since, so each event gets its own key.
     /// </summary>
     public void AddEvent(DeviceEvent eventItem)
     {
-        eventItem.Id = DateTime.UtcNow.Ticks;
+        lock (IdLock)
+        {
+            eventItem.Id = _lastId = Math.Max(DateTime.UtcNow.Ticks, _lastId + 1);
+        }
 
         // The event is stored whole under Value, with its tick Id as the document key.
         var entry = new BsonDocument

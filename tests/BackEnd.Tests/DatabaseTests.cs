@@ -66,7 +66,6 @@ public sealed class DatabaseTests : IDisposable
         var second = new DeviceEvent { IeeeAddress = "00:22", DataType = "b" };
 
         events.AddEvent(first);
-        Thread.Sleep(1); // AddEvent keys events by the current tick
         events.AddEvent(second);
 
         var stored = events.GetEventCollection();
