@@ -13,7 +13,7 @@ namespace Microsoft.Win32
             new RegistryKey(Path.Combine(Environment.GetEnvironmentVariable("REGISTRY_ROOT") ?? string.Empty, "HKEY_LOCAL_MACHINE"));
     }
 
-    public sealed class RegistryKey
+    public sealed class RegistryKey : IDisposable
     {
         private readonly string _path;
 
@@ -23,11 +23,12 @@ namespace Microsoft.Win32
         }
 
         /// <summary>
-        /// Null where the key's folder is missing, as for a key that does not exist.
+        /// Null where the key's folder is missing, as for a key that does not exist. A name may
+        /// hold several levels, split by backslashes.
         /// </summary>
         public RegistryKey OpenSubKey(string name)
         {
-            var path = Path.Combine(_path, name);
+            var path = Path.Combine(_path, name.Replace('\\', Path.DirectorySeparatorChar));
             return Directory.Exists(path) ? new RegistryKey(path) : null;
         }
 
@@ -38,6 +39,13 @@ namespace Microsoft.Win32
         {
             var path = Path.Combine(_path, name);
             return File.Exists(path) ? File.ReadAllText(path).TrimEnd('\r', '\n') : null;
+        }
+
+        /// <summary>
+        /// A folder holds no handle, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -39,11 +39,10 @@ namespace BradaRio.Shared.Modules.Registry
         public const string CowDataService = nameof(CowDataService);
 
         /// <summary>
-        /// Each access opens a new key chain under HKLM\SOFTWARE\BradaRio\FarmNetwork\Modules. If
-        /// any level is missing, the result is null rather than an exception.
+        /// Each access opens the key HKLM\SOFTWARE\BradaRio\FarmNetwork\Modules, which the caller
+        /// disposes. If any level is missing, the result is null rather than an exception.
         /// </summary>
-        private static RegistryKey RootKey => Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE")
-                                              ?.OpenSubKey("BradaRio")?.OpenSubKey("FarmNetwork")?.OpenSubKey("Modules");
+        private static RegistryKey RootKey => Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\BradaRio\FarmNetwork\Modules");
 
         /// <summary>
         ///     Get the verion of a module
@@ -54,7 +53,8 @@ namespace BradaRio.Shared.Modules.Registry
         {
             // A value that is missing, not a string, or not a valid version makes TryParse fail
             // and leaves version null. The module then counts as not installed.
-            NuGetVersion.TryParse(RootKey?.GetValue(moduleName) as string, out var version);
+            using var rootKey = RootKey;
+            NuGetVersion.TryParse(rootKey?.GetValue(moduleName) as string, out var version);
 
             return version;
         }
