@@ -69,8 +69,7 @@ public class EventsRepository : IEventsRepository
         {
             foreach (var item in _collection.FindAll())
             {
-                var i = _database.Mapper.Deserialize<DeviceEvent>(item["Value"]);
-                result.Add(i);
+                result.Add(_database.Mapper.Deserialize<DeviceEvent>(item["Value"]));
             }
         }
 

@@ -97,9 +97,7 @@ namespace CoreService.Commands
             // The payload is forwarded unchanged, and the API's array is returned as is. A request
             // made with the parameterless constructor, and never given a payload, passes null
             // through.
-            var result = await _farmNetworkApiClient.PostBatchUpdate(request.Payload, cancellationToken).ConfigureAwait(false);
-
-            return result;
+            return await _farmNetworkApiClient.PostBatchUpdate(request.Payload, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -112,9 +110,7 @@ namespace CoreService.Commands
         {
             // The request has no fields, so every call returns the full installed list and the
             // token is the only input.
-            var result = await _farmNetworkApiClient.GetFarmNetworkInstalledModules(cancellationToken).ConfigureAwait(false);
-
-            return result;
+            return await _farmNetworkApiClient.GetFarmNetworkInstalledModules(cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -127,9 +123,7 @@ namespace CoreService.Commands
         {
             // The cancellation token is passed on, so an aborted caller can end the remote call
             // early.
-            var result = await _farmNetworkApiClient.GetFarmNetworkModules(cancellationToken).ConfigureAwait(false);
-
-            return result;
+            return await _farmNetworkApiClient.GetFarmNetworkModules(cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -142,9 +136,7 @@ namespace CoreService.Commands
         {
             // The result is returned without filtering or sorting, so order and empty-list
             // behaviour come from the API.
-            var result = await _farmNetworkApiClient.GetFarmNetworkModuleVersions(cancellationToken).ConfigureAwait(false);
-
-            return result;
+            return await _farmNetworkApiClient.GetFarmNetworkModuleVersions(cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -42,9 +42,7 @@ namespace CoreService.Commands
         {
             // The request carries no fields, so the client call alone decides which company is
             // current. Failures from the client propagate to the MediatR caller unchanged.
-            var currentCompanyInfo = await _companyInfoApiClient.GetCompanyInfo().ConfigureAwait(false);
-
-            return currentCompanyInfo;
+            return await _companyInfoApiClient.GetCompanyInfo().ConfigureAwait(false);
         }
     }
 }

@@ -28,8 +28,7 @@ namespace CoreService.Controllers
         {
             var response = new AuthApplicationIdentifierResponse();
 
-            var applicationIdentifier = await _authenticationService.ApplicationIdentifier.FirstAsync();
-            response.ApplicationIdentifier = applicationIdentifier;
+            response.ApplicationIdentifier = await _authenticationService.ApplicationIdentifier.FirstAsync();
 
             return Ok(response);
         }
@@ -54,11 +53,9 @@ namespace CoreService.Controllers
 
                 var response = new AuthLoginDto();
 
-                var masterUsername = await _authenticationService.MasterUsername.FirstAsync();
-                response.MasterUsername = masterUsername;
+                response.MasterUsername = await _authenticationService.MasterUsername.FirstAsync();
 
-                var companyAccountNumber = await _authenticationService.CompanyAccountNumber.FirstAsync();
-                response.CompanyAccountNumber = companyAccountNumber;
+                response.CompanyAccountNumber = await _authenticationService.CompanyAccountNumber.FirstAsync();
 
                 return Ok(response);
 
@@ -84,11 +81,9 @@ namespace CoreService.Controllers
 
             var response = new AuthLoginDto();
 
-            var masterUsername = await _authenticationService.MasterUsername.FirstAsync();
-            response.MasterUsername = masterUsername;
+            response.MasterUsername = await _authenticationService.MasterUsername.FirstAsync();
 
-            var companyAccountNumber = await _authenticationService.CompanyAccountNumber.FirstAsync();
-            response.CompanyAccountNumber = companyAccountNumber;
+            response.CompanyAccountNumber = await _authenticationService.CompanyAccountNumber.FirstAsync();
 
             return Ok(response);
         }

@@ -137,14 +137,10 @@ namespace CoreService.Grpc
                 using var scope = _serviceProvider.CreateScope();
                 var authenticationApiClient = scope.ServiceProvider.GetRequiredService<IAuthenticationApiClient>();
 
-                string username = "";
-                string password = "";
-
-                var token = await authenticationApiClient.RequestAccessToken(new
-                    BradaRio.Shared.Api.Models.TokenRequestDto()
+                await authenticationApiClient.RequestAccessToken(new BradaRio.Shared.Api.Models.TokenRequestDto()
                 {
-                    Username = username,
-                    Password = password
+                    Username = "",
+                    Password = ""
                 }).ConfigureAwait(continueOnCapturedContext:false);
 
                 BradarioServerAPIOk = true;
