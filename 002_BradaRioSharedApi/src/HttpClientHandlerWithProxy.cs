@@ -39,9 +39,7 @@ public class HttpClientHandlerWithProxy : HttpClientHandler
             }
             else if (proxySettings != null && proxySettings.IsActive)
             {
-                // Port is cast to int; a value beyond int range would overflow here and be caught
-                // by the handler below.
-                this.Proxy = new WebProxy(proxySettings.Host, (int)proxySettings.Port);
+                this.Proxy = new WebProxy(proxySettings.Host, proxySettings.Port);
             }
             else
             {
