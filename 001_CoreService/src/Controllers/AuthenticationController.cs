@@ -5,6 +5,7 @@ using CoreService.Abstractions;
 using CoreService.Models;
 using BradaRio.Shared.Api.Models;
 using Grpc.Core;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
 namespace CoreService.Controllers
@@ -23,7 +24,7 @@ namespace CoreService.Controllers
 
         [Route("applicationIdentifier")]
         [HttpGet]
-        [ProducesResponseType(typeof(AuthApplicationIdentifierResponse), 200)]
+        [ProducesResponseType(typeof(AuthApplicationIdentifierResponse), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetApplicationIdentifierAsync()
         {
             var response = new AuthApplicationIdentifierResponse();
@@ -36,7 +37,7 @@ namespace CoreService.Controllers
 
         [Route("login")]
         [HttpPost]
-        [ProducesResponseType(typeof(AuthLoginDto), 200)]
+        [ProducesResponseType(typeof(AuthLoginDto), StatusCodes.Status200OK)]
         public async Task<IActionResult> PostLoginAsync([FromBody] AuthLoginDto dto)
         {
 
@@ -67,8 +68,8 @@ namespace CoreService.Controllers
 
         [Route("login")]
         [HttpGet]
-        [ProducesResponseType(typeof(AuthLoginDto), 200)]
-        [ProducesResponseType(404)]
+        [ProducesResponseType(typeof(AuthLoginDto), StatusCodes.Status200OK)]
+        [ProducesResponseType(StatusCodes.Status404NotFound)]
         [ProducesErrorResponseType(typeof(void))]
         public async Task<IActionResult> GetLoginAsync()
         {
@@ -90,7 +91,7 @@ namespace CoreService.Controllers
 
         [Route("token")]
         [HttpGet]
-        [ProducesResponseType(typeof(AuthApplicationIdentifierResponse), 200)]
+        [ProducesResponseType(typeof(AuthApplicationIdentifierResponse), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetToken()
         {
             try
