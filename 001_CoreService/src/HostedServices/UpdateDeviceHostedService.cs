@@ -74,12 +74,12 @@ namespace CoreService.HostedServices
         /// </summary>
         private DateTime GetInstallationDateTime()
         {
-            var d = _settingsRepository.GetSetting("UpdateDeviceHostedService:InstallationDateTime", default(DateTime));
+            var installationDateTime = _settingsRepository.GetSetting("UpdateDeviceHostedService:InstallationDateTime", default(DateTime));
 
             // default(DateTime) is the "not stored yet" marker passed to GetSetting, so a stored
             // value equal to it would be recomputed.
-            if (d != default)
-                return d;
+            if (installationDateTime != default)
+                return installationDateTime;
 
             var dbConnectionStringBuilder = new DbConnectionStringBuilder() { ConnectionString = _configuration.GetConnectionString(_databaseOptions.Value.ConnectionString) };
             // Requires the connection string to contain a "filename" key; without it the indexer
@@ -92,14 +92,14 @@ namespace CoreService.HostedServices
                 _logger.LogWarning("Could not find database creation date, using NOW to initialize creation date");
                 // Falls back to the current time when the file is missing; because it is stored
                 // below, this becomes the permanent installation date.
-                d = DateTime.UtcNow;
+                installationDateTime = DateTime.UtcNow;
             }
             else
-                d = fileInfo.CreationTimeUtc;
+                installationDateTime = fileInfo.CreationTimeUtc;
 
-            _settingsRepository.SetSetting("UpdateDeviceHostedService:InstallationDateTime", d);
+            _settingsRepository.SetSetting("UpdateDeviceHostedService:InstallationDateTime", installationDateTime);
 
-            return d;
+            return installationDateTime;
         }
 
         private async Task Run(CancellationToken cancellationToken)
