@@ -18,11 +18,6 @@ public class EventsRepository : IEventsRepository
         _collection = _database.GetCollection("Events");
     }
 
-    private void GetCollection()
-    {
-        _ = _collection;
-    }
-
     /// <summary>
     /// Overwrites eventItem.Id with the current tick, or one past the last Id where the clock has
     /// not moved on since, so each event gets its own key.
